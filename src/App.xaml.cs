@@ -132,6 +132,7 @@ namespace VOneAgentConsoleTray
 
         private void OnDispatcherUnhandledException(object sender, System.Windows.Threading.DispatcherUnhandledExceptionEventArgs e)
         {
+            _logger.Error(e.Exception);
         }
 
         private readonly UiBridgeNotifyRecvClient _notifyRecvClient = new UiBridgeNotifyRecvClient(UiBridgeUtility.GetNotificationPipeName, UiBridgeUtility.VerifyPipeServer);
