@@ -113,7 +113,7 @@ namespace VOneAgentConsoleTray
             StartConsole(argumentMap);
         }
 
-        private async void OnExit(object sender, ExitEventArgs e)
+        private void OnExit(object sender, ExitEventArgs e)
         {
             // Teardown runs only when the blocker's Stop succeeds; otherwise the host, icons and
             // pipe client are left untouched.
@@ -122,7 +122,7 @@ namespace VOneAgentConsoleTray
                 return;
             }
 
-            await _host.StopAsync();
+            _host.StopAsync().GetAwaiter().GetResult();
             _trayIconOptIn?.Uninitialize();
             _trayIcon?.Uninitialize();
             _notifyRecvClient.Stop();
@@ -152,7 +152,7 @@ namespace VOneAgentConsoleTray
                 // ignored.
                 if (arg == "/startconsole")
                 {
-                    argMap.Add("/startconsole", "true");
+                    argMap["/startconsole"] = "true";
                 }
             }
             return argMap;
