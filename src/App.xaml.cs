@@ -71,13 +71,11 @@ namespace VOneAgentConsoleTray
             if (!_miBlocker.Start())
             {
                 Shutdown();
-                Dictionary<string, string> argMap = ParseCommandLine(e.Args);
-                StartConsole(argMap);
+                StartConsole(ParseCommandLine(e.Args));
                 return;
             }
 
-            bool isAllowToLaunchConsole = ConsoleSettingUtility.IsAllowToLaunch();
-            if (!isAllowToLaunchConsole)
+            if (!ConsoleSettingUtility.IsAllowToLaunch())
             {
                 DonotLaunchWindow donotLaunchWindow = new DonotLaunchWindow();
                 donotLaunchWindow.ShowDialog();
@@ -109,8 +107,7 @@ namespace VOneAgentConsoleTray
             _notifyRecvClient.OnNotify += OnPipeNotify;
             _notifyRecvClient.Start();
 
-            Dictionary<string, string> argumentMap = ParseCommandLine(e.Args);
-            StartConsole(argumentMap);
+            StartConsole(ParseCommandLine(e.Args));
         }
 
         private void OnExit(object sender, ExitEventArgs e)
