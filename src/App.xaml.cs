@@ -92,7 +92,6 @@ namespace VOneAgentConsoleTray
             // shows the agent-status icon starting at Waiting.
             if (consoleMode.Mode == ConsoleModeType.Self)
             {
-
                 _trayIconOptIn = new TrayIconOptIn(new ViewModels.TrayIconOptInViewModel(OverallProtectionStatus.Status.WaitingOptIn));
                 _trayIconOptIn.Initialize(Current);
             }
@@ -163,7 +162,7 @@ namespace VOneAgentConsoleTray
                 return;
             }
 
-            _logger.Debug($"StartConsole: Arguments doesn't have /startconsole or its value is false");
+            _logger.Debug("StartConsole: Arguments doesn't have /startconsole or its value is false");
         }
     }
 }
